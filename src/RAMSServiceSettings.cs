@@ -56,10 +56,10 @@ namespace RAMSClientService
         {
             get
             {
-                // Everything up to and including the last backslash of the calling assembly's
-                // location, so "C:\Svc\RAMS.exe" gives "C:\Svc\". When the call comes through
-                // remoting, the calling assembly may differ from the service's own.
-                return Assembly.GetCallingAssembly().Location.Substring(0, Assembly.GetCallingAssembly().Location.LastIndexOf('\\') + 1);
+                // Everything up to and including the last directory separator of the service's own
+                // assembly location, so "C:\Svc\RAMS.exe" gives "C:\Svc\", in process and when the
+                // call comes through remoting alike.
+                return Assembly.GetExecutingAssembly().Location.Substring(0, Assembly.GetExecutingAssembly().Location.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             }
         }
 
