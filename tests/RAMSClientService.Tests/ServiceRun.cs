@@ -46,6 +46,23 @@ namespace RAMSClientService.Tests
             doc.Save(Dir + "config.xml");
         }
 
+        public void Programs(params string[] names)
+        {
+            var doc = new XmlDocument();
+            doc.Load(Dir + "config.xml");
+            XmlNode programs = doc.DocumentElement.SelectSingleNode("InstalledPrograms");
+            programs.RemoveAll();
+            foreach (string name in names)
+                programs.AppendChild(doc.CreateElement("Program")).Attributes.Append(doc.CreateAttribute("value")).Value = name;
+            doc.Save(Dir + "config.xml");
+        }
+
+        /// <summary>Makes Extensions/program/sub beside the exe and returns it with a trailing '/'.</summary>
+        public string Folder(string program, string sub)
+        {
+            return Directory.CreateDirectory(Path.Combine(Dir, "Extensions", program, sub)).FullName + "/";
+        }
+
         public string Get(string key)
         {
             var doc = new XmlDocument();
