@@ -280,32 +280,35 @@ namespace RAMSClientService
             bool intervalChange = false;
     
             // Holds the service semaphore for the whole update so the timer sees the URL and
-            // interval change together. An exception before Release leaves it held.
+            // interval change together.
             RAMSClientService.semaphore.WaitOne();
-            
-            if (this.ServiceURL != URL)
+            try
             {
-                this.ServiceURL = URL;
-                RAMSClientService.WriteLogEntry("Web Service URL changed to " + URL + ".");
-            }
+                if (this.ServiceURL != URL)
+                {
+                    this.ServiceURL = URL;
+                    RAMSClientService.WriteLogEntry("Web Service URL changed to " + URL + ".");
+                }
             
-            if (this.UploadInterval != Interval)
-            {
-                intervalChange = true;
-                this.UploadInterval = Interval;
-                // Interval is in milliseconds: 900000 is logged as 15 minutes, and integer
-                // division turns 90000 into 1.
-                RAMSClientService.WriteLogEntry("Upload Interval changed to " + (Interval / 60000).ToString() + " minutes.");
-            }
+                if (this.UploadInterval != Interval)
+                {
+                    intervalChange = true;
+                    this.UploadInterval = Interval;
+                    // Interval is in milliseconds: 900000 is logged as 15 minutes, and 90000 as 1.5.
+                    RAMSClientService.WriteLogEntry("Upload Interval changed to " + (Interval / 60000.0).ToString() + " minutes.");
+                }
                         
-            Settings.Default.Save();
+                Settings.Default.Save();
             
-            // The timer is reset only after both values are saved, and only when the interval
-            // actually changed.
-            if (intervalChange)
-                RAMSClientService.UpdateTimer(Interval);
-            
-            RAMSClientService.semaphore.Release();
+                // The timer is reset only after both values are saved, and only when the interval
+                // actually changed.
+                if (intervalChange)
+                    RAMSClientService.UpdateTimer(Interval);
+            }
+            finally
+            {
+                RAMSClientService.semaphore.Release();
+            }
         }
     }
 }

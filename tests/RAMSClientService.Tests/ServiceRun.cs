@@ -97,9 +97,11 @@ namespace RAMSClientService.Tests
 
         public void Stop()
         {
-            if (File.Exists(Dir + "service.lock"))
-                Run("kill", File.ReadAllText(Dir + "service.lock").Trim());
-            for (int i = 0; i < 100 && File.Exists(Dir + "service.lock"); i++)
+            if (!File.Exists(Dir + "service.lock"))
+                return;
+            string pid = File.ReadAllText(Dir + "service.lock").Trim();
+            Run("kill", pid);
+            for (int i = 0; i < 100 && Directory.Exists("/proc/" + pid); i++)
                 Thread.Sleep(100);
         }
 
