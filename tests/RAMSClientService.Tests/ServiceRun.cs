@@ -77,9 +77,7 @@ namespace RAMSClientService.Tests
 
         public bool WaitFor(string text, int seconds = 30)
         {
-            for (int i = 0; i < seconds * 10 && !Log.Contains(text); i++)
-                Thread.Sleep(100);
-            return Log.Contains(text);
+            return SpinWait.SpinUntil(() => Log.Contains(text), seconds * 1000);
         }
 
         public void Start()
