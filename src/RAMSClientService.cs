@@ -35,7 +35,11 @@ namespace RAMSClientService
             RAMSClientService.WriteLogEntry("RAMS service started");
             try
             {
-                System.Runtime.Remoting.Channels.Tcp.TcpChannel objHttpChannel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(RAMSClientService._settings.RemotingPort);
+                // Bound to loopback: only the local settings client may reach the settings object.
+                Hashtable channelProperties = new Hashtable();
+                channelProperties["port"] = RAMSClientService._settings.RemotingPort;
+                channelProperties["bindTo"] = "127.0.0.1";
+                System.Runtime.Remoting.Channels.Tcp.TcpChannel objHttpChannel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(channelProperties, null, null);
                 System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(objHttpChannel, false);
                 System.Runtime.Remoting.RemotingConfiguration.RegisterWellKnownServiceType(typeof(RAMSServiceSettings), "RAMSServiceSettings", WellKnownObjectMode.SingleCall);
             }
@@ -123,6 +127,7 @@ namespace RAMSClientService
             semaphore.Release();
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static void WriteLogEntry(string entry)
         {
             string log = _settings.AppPath;
@@ -136,6 +141,8 @@ namespace RAMSClientService
             while ((line = tr.ReadLine()) != null)
             {
                 q.Enqueue(line);
+                if (q.Count == 100)
+                    q.Dequeue();
             }
             q.Enqueue(DateTime.Now.ToString() + " " + entry);
             tr.Close();
@@ -195,7 +202,7 @@ namespace RAMSClientService
                     else
                     {
                         WriteLogEntry("Invalid Path Setting: " + sPath);
-                        return;
+                        continue;
                     }
                     FileInfo[] xmlSubFile = xmlPath.GetFiles("*.xml");
                     for (int rr = 0; rr < xmlSubFile.Length; rr++)
@@ -214,12 +221,12 @@ namespace RAMSClientService
                                 {
                                     XmlDoc.Save(xmlPath.FullName + "\\old\\" + xmlSubFile[rr].Name);
                                     xmlSubFile[rr].Delete();
+                                    count = count + 1;
                                 }
                                 else
                                 {
                                     WriteLogEntry(result);
                                 }
-                                count = count + 1;
                             }
                             catch (Exception ex)
                             {
@@ -285,7 +292,7 @@ namespace RAMSClientService
                     else
                     {
                         WriteLogEntry("Invalid Path Setting: " + sPath);
-                        return;
+                        continue;
                     }
                     FileInfo[] xmlSubFile = xmlPath.GetFiles("*.xml");
                     for (int rr = 0; rr < xmlSubFile.Length; rr++)
@@ -307,12 +314,12 @@ namespace RAMSClientService
                                 if (result == null)
                                 {
                                     xmlSubFile[rr].Delete();
+                                    count = count + 1;
                                 }
                                 else
                                 {
                                     WriteLogEntry(result);
                                 }
-                                count = count + 1;
                             }
                             catch (Exception ex)
                             {

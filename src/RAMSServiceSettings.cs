@@ -207,8 +207,8 @@ namespace RAMSClientService
                 {
                     try
                     {
-                        RegistryKey provider = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\RAMS Client");
-                        this.SaveSetting("RAMSID", (string) provider.GetValue("RAMSID"));
+                        using (RegistryKey provider = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\RAMS Client"))
+                            this.SaveSetting("RAMSID", (string) provider.GetValue("RAMSID"));
                     }
                     catch
                     {
@@ -233,8 +233,8 @@ namespace RAMSClientService
                 {
                     try
                     {
-                        RegistryKey provider = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\RAMS Client");
-                        this.SaveSetting("FriendlyName", (string) provider.GetValue("FriendlyName"));
+                        using (RegistryKey provider = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\RAMS Client"))
+                            this.SaveSetting("FriendlyName", (string) provider.GetValue("FriendlyName"));
                     }
                     catch
                     {

@@ -39,6 +39,7 @@ namespace RAMSClientService.Tests
         [Fact]
         public void UploadsDataFilesAndKeepsThemInOld()
         {
+            run.Programs("Missing", "RAMSBackup");
             string xmls = run.Folder("RAMSBackup", "XMLs");
             File.WriteAllText(xmls + "d1.xml", "<data n=\"1\"/>");
             run.Start();
@@ -51,7 +52,7 @@ namespace RAMSClientService.Tests
         [Fact]
         public void UploadsExceptionsByProgram()
         {
-            run.Programs("RAMSBackup", "Other");
+            run.Programs("Missing", "RAMSBackup", "Other");
             foreach (string program in new[] { "RAMSBackup", "Other" })
             {
                 run.Folder(program, "XMLs");
