@@ -32,8 +32,9 @@ namespace RAMSClientService.Tests
         [Fact]
         public void LogKeepsEntriesWrittenAtOnce()
         {
-            typeof(RAMSClientService).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new RAMSServiceSettings());
-            string log = new RAMSServiceSettings().AppPath + "EventLog.txt";
+            var settings = new RAMSServiceSettings();
+            typeof(RAMSClientService).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, settings);
+            string log = settings.AppPath + "EventLog.txt";
             File.Delete(log);
             Parallel.For(0, 40, i => RAMSClientService.WriteLogEntry("entry " + i));
             string[] lines = File.ReadAllLines(log);
