@@ -39,8 +39,8 @@ namespace RAMSClientService
                 Hashtable channelProperties = new Hashtable();
                 channelProperties["port"] = RAMSClientService._settings.RemotingPort;
                 channelProperties["bindTo"] = "127.0.0.1";
-                System.Runtime.Remoting.Channels.Tcp.TcpChannel objHttpChannel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(channelProperties, null, null);
-                System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(objHttpChannel, false);
+                System.Runtime.Remoting.Channels.Tcp.TcpChannel tcpChannel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(channelProperties, null, null);
+                System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(tcpChannel, false);
                 System.Runtime.Remoting.RemotingConfiguration.RegisterWellKnownServiceType(typeof(RAMSServiceSettings), "RAMSServiceSettings", WellKnownObjectMode.SingleCall);
             }
             catch (Exception ex)
@@ -410,15 +410,15 @@ namespace RAMSClientService
 
         private void DownloadBinFiles()
         {
-            DirectoryInfo configPath = null;
+            DirectoryInfo binPath = null;
             string[] AppName = _settings.InstalledPrograms;
             string sPath = "";
-            global::RAMSClientService.localhost.Service ConfigService = new global::RAMSClientService.localhost.Service();
-            SetProxySettings(ConfigService);
+            global::RAMSClientService.localhost.Service BinService = new global::RAMSClientService.localhost.Service();
+            SetProxySettings(BinService);
             try
             {
-                ConfigService.Url = _settings.ServiceURL;
-                WriteLogEntry("DownloadBinFiles.URL=" + ConfigService.Url);
+                BinService.Url = _settings.ServiceURL;
+                WriteLogEntry("DownloadBinFiles.URL=" + BinService.Url);
             }
             catch (Exception ex)
             {
@@ -434,10 +434,10 @@ namespace RAMSClientService
                 }
                 if (Directory.Exists(sPath))
                 {
-                    configPath = new DirectoryInfo(sPath);
+                    binPath = new DirectoryInfo(sPath);
                     try
                     {
-                        int fileno = configPath.GetFiles().Length;
+                        int fileno = binPath.GetFiles().Length;
                         if (fileno > 0)
                         {
                             WriteLogEntry(AppName[i] + " bin file(s) are up to date.");
@@ -445,7 +445,7 @@ namespace RAMSClientService
                         else
                         {
                             WriteLogEntry(AppName[i] + " downloading bin directory.");
-                            DownloadFile[] downloaddoc = ConfigService.DownloadBin(AppName[i]);
+                            DownloadFile[] downloaddoc = BinService.DownloadBin(AppName[i]);
                             try
                             {
                                 for (int j = 0; j < downloaddoc.Length; j++)
