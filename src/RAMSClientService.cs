@@ -147,9 +147,8 @@ namespace RAMSClientService
             q.Enqueue(DateTime.Now.ToString() + " " + entry);
             tr.Close();
 
-            IEnumerable<string> mylines = q;
             StreamWriter sw = new StreamWriter(log, false);
-            foreach (var s in mylines)
+            foreach (var s in q)
             {
                 sw.WriteLine(s);
             }

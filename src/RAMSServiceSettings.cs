@@ -75,7 +75,7 @@ namespace RAMSClientService
         {
             set
             {
-                this.SaveSetting("ServiceURL", (string)value);
+                this.SaveSetting("ServiceURL", value);
             }
             get
             {
@@ -99,7 +99,7 @@ namespace RAMSClientService
         {
             set
             {
-                this.SaveSetting("ProxyUserName", (string)value);
+                this.SaveSetting("ProxyUserName", value);
             }
             get
             {
@@ -111,7 +111,7 @@ namespace RAMSClientService
         {
             set
             {
-                this.SaveSetting("ProxyPassword", (string)value);
+                this.SaveSetting("ProxyPassword", value);
             }
             get
             {
@@ -123,7 +123,7 @@ namespace RAMSClientService
         {
             set
             {
-                this.SaveSetting("ProxyDomain", (string)value);
+                this.SaveSetting("ProxyDomain", value);
             }
             get
             {
@@ -135,7 +135,7 @@ namespace RAMSClientService
         {
             set
             {
-                this.SaveSetting("ProxyHost", (string)value);
+                this.SaveSetting("ProxyHost", value);
             }
             get
             {
